@@ -90,7 +90,7 @@ class Program {
     // Types: one JavaScript class each; static initialisers and the static constructor run after all classes
     void Type(BaseTypeDeclarationSyntax decl) {
         var type = (INamedTypeSymbol)_model.GetDeclaredSymbol(decl);
-        if (Imported(type) || decl is DelegateDeclarationSyntax) return;
+        if (Imported(type)) return;
         if (decl is not ClassDeclarationSyntax cls || type.ContainingType != null) throw new Unsupported(decl, "this kind of type");
         string ns = type.ContainingNamespace.ToDisplayString();
         if (ns.Contains('.')) throw new Unsupported(decl, "a nested namespace");
