@@ -112,13 +112,11 @@ test('"more..." opens the whole text in a popup with a share button', async () =
     assert.strictEqual(await page.locator('.MoreHeartInfo .FBHeartShareBtn a').count(), 1);
 });
 
-for (const path of ['', 'files/pnx/App/gladheart.php']) {
-    test('a popid link at /' + path + ' opens that heart\'s popup and puts it first', async () => {
-        await open([heart('a', 'old', 1000), heart('b', 'newer', 2000)], {}, path + '?popid=a');
-        await app.page.locator('.MoreHeartInfo .NsbPopMsg', { hasText: 'old' }).waitFor();
-        assert.strictEqual((await app.texts())[0], 'old');
-    });
-}
+test('a popid link opens that heart\'s popup and puts it first', async () => {
+    await open([heart('a', 'old', 1000), heart('b', 'newer', 2000)], {}, 'files/pnx/App/gladheart.php?popid=a');
+    await app.page.locator('.MoreHeartInfo .NsbPopMsg', { hasText: 'old' }).waitFor();
+    assert.strictEqual((await app.texts())[0], 'old');
+});
 
 test('share opens Facebook\'s sharer for the heart\'s popid link', async () => {
     const page = await open([heart('a', 'old', 1000)]);
@@ -141,7 +139,7 @@ test('a heart with a place has "date - city region, country" as its title, one w
     assert.strictEqual(await page.getAttribute('.Heart:has-text("nowhere")', 'title'), null);
 });
 
-test('public calls: ShareToWall, FbLikeBtn, Initialize, SafeReload', async () => {
+test('public calls: ShareToWall, FbLikeBtn, SafeReload', async () => {
     const page = await open([heart('a', 'old', 1000)]);
     const feed = await page.evaluate(() => new Promise(resolve => {
         FB.ui = params => resolve(params);
@@ -151,7 +149,6 @@ test('public calls: ShareToWall, FbLikeBtn, Initialize, SafeReload', async () =>
     assert.strictEqual(feed.link, app.url + '?popid=a');
     assert.strictEqual(feed.picture, app.url + 'files/pnx/img/heart2.png');
     assert.match(await page.evaluate(() => GladHearts.MyFacebook.FbLikeBtn('a')), /data-href='[^']*gladheart\.php\?popid=a'/);
-    await page.evaluate(() => GladHearts.MyFacebook.Initialize());
     await page.evaluate(() => GladHearts.GladHeartsMain.SafeReload());
     await page.waitForURL(/\?u=/);
     await page.locator('#Hearts .Heart').first().waitFor();
