@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Html;
 using System.Runtime.CompilerServices;
-using System.Serialization;
 using jQueryApi;
 
 namespace SudoNsb {
