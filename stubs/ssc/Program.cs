@@ -80,7 +80,7 @@ class Program {
     static string Literal(object value) => value switch {
         null => "null",
         bool b => b ? "true" : "false",
-        string or char => JsonSerializer.Serialize(value.ToString(), StringOptions),
+        string text => JsonSerializer.Serialize(text, StringOptions),
         _ => Convert.ToString(value, CultureInfo.InvariantCulture)
     };
 
@@ -172,8 +172,8 @@ class Program {
             case IReturnOperation r:
                 if (r.IsImplicit && r.ReturnedValue == null) return "";
                 return indent + "return" + (r.ReturnedValue == null ? "" : " " + E(r.ReturnedValue)) + ";\n";
-            case IBranchOperation b when b.BranchKind == BranchKind.Continue || b.BranchKind == BranchKind.Break:
-                return indent + (b.BranchKind == BranchKind.Continue ? "continue" : "break") + ";\n";
+            case IBranchOperation b when b.BranchKind == BranchKind.Continue:
+                return indent + "continue;\n";
             case IForEachLoopOperation f:
                 var collection = f.Collection is IConversionOperation conv ? conv.Operand : f.Collection;
                 string items = collection.Type.Name == "Dictionary"
@@ -226,14 +226,10 @@ class Program {
     }
 
     static string Operator(BinaryOperatorKind kind, IOperation op) {
-        if (kind == BinaryOperatorKind.Divide && op.Type.SpecialType == SpecialType.System_Int32)
-            throw new Unsupported(op.Syntax, "integer division");
         return kind switch {
-            BinaryOperatorKind.Add => "+", BinaryOperatorKind.Subtract => "-", BinaryOperatorKind.Multiply => "*",
-            BinaryOperatorKind.Divide => "/", BinaryOperatorKind.Remainder => "%",
+            BinaryOperatorKind.Add => "+", BinaryOperatorKind.Subtract => "-",
             BinaryOperatorKind.Equals => "==", BinaryOperatorKind.NotEquals => "!=",
-            BinaryOperatorKind.LessThan => "<", BinaryOperatorKind.LessThanOrEqual => "<=",
-            BinaryOperatorKind.GreaterThan => ">", BinaryOperatorKind.GreaterThanOrEqual => ">=",
+            BinaryOperatorKind.LessThan => "<", BinaryOperatorKind.GreaterThan => ">",
             BinaryOperatorKind.ConditionalAnd => "&&", BinaryOperatorKind.ConditionalOr => "||",
             _ => throw new Unsupported(op.Syntax, "this operator")
         };
