@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Html;
 using System.Runtime.CompilerServices;
 
 namespace SudoNsb {
