@@ -125,7 +125,7 @@ namespace GladHearts {
         }
 
         public static string Htmlify(string text) {
-            return text;
+            return (string)Script.Literal("DOMPurify.sanitize({0})", text);
         }
     }
 

@@ -20,10 +20,11 @@ async function ask(page, text) {
     if (text) await page.frameLocator('#HeartAsker iframe').locator('body').pressSequentially(text);
 }
 
-test('hearts load newest first, two a row', async () => {
-    await open([heart('a', 'old', 1000), heart('b', 'newest', 3000), heart('c', 'middle', 2000)]);
+test('hearts load newest first, two a row, with their markup but no script', async () => {
+    await open([heart('a', 'old', 1000), heart('b', 'newest', 3000), heart('c', '<b>middle</b><script>ran = 1</script>', 2000)]);
     assert.deepStrictEqual(await app.texts(), ['newest', 'middle', 'old']);
     assert.strictEqual(await app.page.locator('#Hearts > br').count(), 1);
+    assert.deepStrictEqual(await app.page.evaluate(() => [$('#Hearts b').length, window.ran]), [1, undefined]);
 });
 
 test('adding a heart saves it with the user and place, shows it first; empty text saves nothing', async () => {
