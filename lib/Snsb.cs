@@ -86,7 +86,7 @@ namespace SudoNsb {
         public static void InitAw(Await aw, string selector, Dictionary config) {
             new Await()
             .WaitDx(() => (bool)Script.Literal("!!window.tinymce"))
-            .AddDl(x1 => Script.Literal("$({0}).tinymce({1}).then(() => {2}.Done())", selector, config, x1))
+            .AddDl(inner => Script.Literal("$({0}).tinymce({1}).then(() => {2}.Done())", selector, config, inner))
             .Commit(aw);
         }
 

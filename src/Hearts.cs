@@ -26,9 +26,9 @@ namespace GladHearts {
         public static void Tick() {
             try {
                 new Await()
-                .AddAw(x1 => GladHeartsMain.MyHearts.Data.GetChangedAw(x1))
-                .AddDx(x2 => {
-                    bool changed = (bool)x2.Result;
+                .AddAw(aw => GladHeartsMain.MyHearts.Data.GetChangedAw(aw))
+                .AddDx(aw => {
+                    bool changed = (bool)aw.Result;
                     if (changed) {
                         GladHeartsMain.MyHearts.LoadHearts();
                     }
@@ -83,8 +83,8 @@ namespace GladHearts {
             .Commit(awp);
         }
 
-        public void SaveHeartDataAw(Await awp, object gwdAsObject) {
-            HeartRecord heart = (HeartRecord)gwdAsObject;
+        public void SaveHeartDataAw(Await awp, object heartAsObject) {
+            HeartRecord heart = (HeartRecord)heartAsObject;
             heart.utc_added = Script.Value(heart.utc_added, Date.Now.GetTime());
             heart.utc_modified = Date.Now.GetTime();
             new Await()
@@ -194,10 +194,10 @@ img.HeartMoreImg {
         public static void Show(HeartRecord heart) {
             MyCss.AddStyleOnce(typeof(MorePop).FullName, Css);
             HelpTip.ClearTips();
-            Pop.Info(x1 => {
-                x1.Msg = HeartData.Htmlify(heart.text);
-                x1.Classes = "MoreHeartInfo";
-                x1.ModifyFn = po => {   // we need to modify the msg a little bit: insert an extra 
+            Pop.Info(options => {
+                options.Msg = HeartData.Htmlify(heart.text);
+                options.Classes = "MoreHeartInfo";
+                options.ModifyFn = po => {   // we need to modify the msg a little bit: insert an extra 
                     jQueryObject e = po.Pop.Element;
                     jQueryObject xtra =
                     jQuery.FromHtml("<img class='HeartMoreImg'/>")
@@ -463,28 +463,28 @@ div.FBHeartShareBtn img {
             if (hearts == null) loader.AddAw(Data.GetHeartsAw);
             loader.AddDx(aw => {
                 _heartsDiv.Empty();
-                Hearts1(hearts ?? (Dictionary<string, HeartRecord>)aw.Result);
+                ShowHearts(hearts ?? (Dictionary<string, HeartRecord>)aw.Result);
                 Gameon.Start();
                 Project.Config.AllLoaded = true;
             })
             .Commit();
         }
 
-        public void Hearts1(Dictionary<string, HeartRecord> hearts) {
+        public void ShowHearts(Dictionary<string, HeartRecord> hearts) {
             var top = 0;
 
-            List<HeartRecord> ah = new List<HeartRecord>();
+            List<HeartRecord> heartList = new List<HeartRecord>();
             foreach(var pair in hearts) {
-                ah.Add(pair.Value);
+                heartList.Add(pair.Value);
             }
-            ah.Sort((s1, s2) => s2.utc_modified - s1.utc_modified);
+            heartList.Sort((s1, s2) => s2.utc_modified - s1.utc_modified);
 
             var hid = GladHeartsMain.PopId;
             if (GladHeartsMain.IsPop) {
                 AddHeartToPage(top, Data.Hearts[GladHeartsMain.PopId]);
                 top += 170;
             }
-            foreach (HeartRecord heart in ah) {
+            foreach (HeartRecord heart in heartList) {
                 if (hid != null && heart.id == hid) continue;
                 AddHeartToPage(top, heart);
                 top += 170;
@@ -528,8 +528,8 @@ div.FBHeartShareBtn img {
             .PrependTo(theHeart);
             _heartsDiv.Append(theHeart);
 
-            jQueryObject hbtn = theHeart.Find("div.HeartText");
-            if (hbtn.Length > 0 && hbtn.GetInnerHeight() < hbtn[0].ScrollHeight) {
+            jQueryObject heartText = theHeart.Find("div.HeartText");
+            if (heartText.Length > 0 && heartText.GetInnerHeight() < heartText[0].ScrollHeight) {
                 jQuery.FromHtml("<div class='MoreHeartBtn'>more...</div>")
                 .Click(MoreButton)
                 .Data("id", heart.id)
