@@ -189,7 +189,7 @@ div.BelriniaPop.NsbPopInfo.FBShare > div.NsbPopMsg button {
                 if (Json.Stringify(_heart) != _lastHeart)
                 {
                     GladHeartsMain.MyHearts.ReplaceHeart(_heart);
-                    Snsb.Ping("SaveHeart");
+                    Snsb.Ping(GladHeartPingItems.SaveHeart);
                 }
             }
             TinyMce.Remove("#HeartAskerText");
@@ -209,12 +209,12 @@ div.BelriniaPop.NsbPopInfo.FBShare > div.NsbPopMsg button {
                 {
                     id = Snsb.NewId
                 };
-                Snsb.Ping("NewHeart");
+                Snsb.Ping(GladHeartPingItems.NewHeart);
             }
             else
             {
                 _lastHeart = Json.Stringify(_heart);
-                Snsb.Ping("EditHeart");
+                Snsb.Ping(GladHeartPingItems.EditHeart);
             }
             Surface.Hider(true);
             MyCss.AddStyleOnce(typeof(Asker).FullName, Css);
@@ -233,7 +233,7 @@ div.BelriniaPop.NsbPopInfo.FBShare > div.NsbPopMsg button {
                 _asker.Remove();
                 Surface.Hider(false);
                 HelpTip.ClearTips();
-                Snsb.Ping("CancelHeart");
+                Snsb.Ping(GladHeartPingItems.CancelHeart);
             });
             _asker.Position(new PositionOptions("my", "center", "at", "center", "of", Window.Self, "collision", "fit fit"));
             _askerOutline = _asker.Find("#AskerOutline").Click(delegate { _askerText.Focus(); });

@@ -1,7 +1,4 @@
-using System;
 using System.Html;
-using System.Html.Media;
-using System.Serialization;
 using jQueryApi;
 using Project;
 using SudoNsb;

@@ -584,8 +584,7 @@ div.FBHeartShareBtn img {
             new Await().AddAw(Pop.OkCancelAw, "Remove for sure?").AddAw(Await.RequireResultAw, true)
             .AddDx(y => {
                 HeartRecord heart = (HeartRecord)jQuery.FromElement(e.Target).Closest("div.Heart").GetDataValue("heart");
-                string id = heart.id;
-                new Await().AddAw(Data.RemHeartAw, id)
+                new Await().AddAw(Data.RemHeartAw, heart.id)
                 .AddFn(LoadHearts).Commit();
             }).Commit();
         }

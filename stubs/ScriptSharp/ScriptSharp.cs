@@ -74,8 +74,6 @@ namespace System.Html {
     }
 }
 
-namespace System.Html.Media { }
-
 namespace jQueryApi {
     public delegate void jQueryEventHandler(jQueryEvent e);
 
